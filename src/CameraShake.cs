@@ -1,0 +1,53 @@
+using System;
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+public class CameraShake : MonoBehaviour {
+
+	private Vector3 originPosition;
+    private bool shake = false;
+    private float shakeIntensity = 0.05f;
+
+    void Start() {
+        GameManager.Instance.GameStateChanged += OnGameStateChange;
+    }
+    
+    void Update() {
+	     if (shake) {
+                // The offset is taken from the stored origin each frame, so the jitter does not
+                // drift.
+                transform.localPosition = originPosition + Random.insideUnitSphere * shakeIntensity;
+                // Quaternion components are nudged directly, by at most 0.05 × 0.2 = 0.01.
+                transform.localRotation = new Quaternion(
+                    transform.localRotation.x + Random.Range(-shakeIntensity, shakeIntensity) * .2f,
+                    transform.localRotation.y,
+                    transform.localRotation.z,
+                    transform.localRotation.w + Random.Range(-shakeIntensity, shakeIntensity) * .2f);
+            }
+	}
+
+    void OnGameStateChange(object sender, EventArgs e) {
+        // Generation and player movement always stop the shake.
+        if (GameManager.Instance.CurrentGameState == GameState.MazeGeneration ||
+            GameManager.Instance.CurrentGameState == GameState.PlayerMovement)
+        {
+            shake = false;
+            return;
+        }
+
+        if (GameManager.Instance.CurrentGameState == GameState.MazeChanging) {
+            shake = !shake;
+
+            if (shake) {
+                shake = true;
+                // The origin is captured when shaking starts so that stopping can restore it.
+                originPosition = transform.localPosition;
+            }
+            else {
+                shake = false;
+                transform.localPosition = originPosition;
+                transform.localRotation = Quaternion.identity;
+            }
+        }
+    }
+}
