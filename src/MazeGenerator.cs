@@ -86,7 +86,7 @@ public class MazeGenerator
         switch (stairOpening)
         {
             case Wall.TOP:
-                stairExit = stairsX + ((stairsZ + 1) * size);
+                stairExit = stairsX + ((stairsZ - 1) * size);
                 break;
 
             case Wall.RIGHT:
@@ -94,7 +94,7 @@ public class MazeGenerator
                 break;
 
             case Wall.BOTTOM:
-                stairExit = stairsX + ((stairsZ - 1) * size);
+                stairExit = stairsX + ((stairsZ + 1) * size);
                 break;
 
             case Wall.LEFT:
