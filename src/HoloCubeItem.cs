@@ -713,7 +713,7 @@ public class HoloCubeItem : MonoBehaviour
     {
         Vector3 offsetPosition = (selectedCell.transform.position - selectedCell.transform.parent.position);
         Quaternion quat = Quaternion.Inverse(holoCube.transform.rotation);
-        offsetPosition = quat * offsetPosition;
+        offsetPosition = quat * offsetPosition / holoCube.transform.lossyScale.x;
 
         float yDirection = Mathf.Round((offsetPosition.y - mazeCellOffset) / (cellScale + cellOffset));
         yDirection = (GameSettings.Instance.is3D) ? yDirection : 0.0f;
