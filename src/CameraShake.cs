@@ -27,10 +27,14 @@ public class CameraShake : MonoBehaviour {
 	}
 
     void OnGameStateChange(object sender, EventArgs e) {
-        // Generation and player movement always stop the shake.
+        // Generation and player movement always stop the shake and put the camera back.
         if (GameManager.Instance.CurrentGameState == GameState.MazeGeneration ||
             GameManager.Instance.CurrentGameState == GameState.PlayerMovement)
         {
+            if (shake) {
+                transform.localPosition = originPosition;
+                transform.localRotation = Quaternion.identity;
+            }
             shake = false;
             return;
         }

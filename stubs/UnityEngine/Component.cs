@@ -11,6 +11,8 @@ namespace UnityEngine
 
         public Transform transform { get { return gameObject.transform; } }
 
+        public new string name { get { return gameObject.name; } set { gameObject.name = value; } }
+
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }

@@ -46,17 +46,38 @@ namespace UnityEngine
 
         internal Vector3 Centre { get { return transform.position + transform.rotation * Vector3.Scale(transform.lossyScale, center); } }
 
-        /// <summary>The world-aligned box around the turned box: (min, max).</summary>
-        internal Vector3[] Bounds()
+        /// <summary>The box's centre and half edges, turned and scaled with its object.</summary>
+        internal Vector3[] Box()
         {
             Vector3 half = Vector3.Scale(transform.lossyScale, size) * 0.5f;
             Quaternion r = transform.rotation;
-            Vector3 a = r * new Vector3(half.x, 0, 0), b = r * new Vector3(0, half.y, 0), c = r * new Vector3(0, 0, half.z);
-            Vector3 extent = new Vector3(
-                Math.Abs(a.x) + Math.Abs(b.x) + Math.Abs(c.x),
-                Math.Abs(a.y) + Math.Abs(b.y) + Math.Abs(c.y),
-                Math.Abs(a.z) + Math.Abs(b.z) + Math.Abs(c.z));
-            return new[] { Centre - extent, Centre + extent };
+            return new[] { Centre, r * new Vector3(half.x, 0, 0), r * new Vector3(0, half.y, 0), r * new Vector3(0, 0, half.z) };
+        }
+
+        /// <summary>Whether two boxes overlap: no separating axis among their faces and edges.</summary>
+        internal static bool Overlap(Vector3[] a, Vector3[] b)
+        {
+            var axes = new List<Vector3> { a[1], a[2], a[3], b[1], b[2], b[3] };
+            for (int i = 1; i < 4; i++)
+            {
+                for (int j = 1; j < 4; j++)
+                {
+                    axes.Add(new Vector3(a[i].y * b[j].z - a[i].z * b[j].y, a[i].z * b[j].x - a[i].x * b[j].z, a[i].x * b[j].y - a[i].y * b[j].x));
+                }
+            }
+            foreach (Vector3 axis in axes)
+            {
+                if (axis.sqrMagnitude > 1e-6f && Math.Abs(Vector3.Dot(b[0] - a[0], axis)) > Reach(a, axis) + Reach(b, axis))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        static float Reach(Vector3[] box, Vector3 axis)
+        {
+            return Math.Abs(Vector3.Dot(box[1], axis)) + Math.Abs(Vector3.Dot(box[2], axis)) + Math.Abs(Vector3.Dot(box[3], axis));
         }
     }
 
@@ -106,7 +127,7 @@ namespace UnityEngine
         internal static void Step()
         {
             List<BoxCollider> colliders = null;
-            List<Vector3[]> bounds = null;
+            List<Vector3[]> boxes = null;
             foreach (var body in Host.Bodies())
             {
                 var own = body.GetComponent<BoxCollider>();
@@ -117,17 +138,12 @@ namespace UnityEngine
                 if (colliders == null)
                 {
                     colliders = Host.Colliders();
-                    bounds = colliders.ConvertAll(box => box.Bounds());
+                    boxes = colliders.ConvertAll(box => box.Box());
                 }
-                Vector3[] mine = own.Bounds();
+                Vector3[] mine = own.Box();
                 for (int i = 0; i < colliders.Count; i++)
                 {
-                    Vector3[] theirs = bounds[i];
-                    bool overlap = colliders[i].gameObject != body.gameObject
-                        && mine[0].x <= theirs[1].x && theirs[0].x <= mine[1].x
-                        && mine[0].y <= theirs[1].y && theirs[0].y <= mine[1].y
-                        && mine[0].z <= theirs[1].z && theirs[0].z <= mine[1].z;
-                    if (!overlap)
+                    if (colliders[i].gameObject == body.gameObject || !BoxCollider.Overlap(mine, boxes[i]))
                     {
                         body.touching.Remove(colliders[i]);
                     }
