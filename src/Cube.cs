@@ -206,8 +206,9 @@ public class Cube : MonoBehaviour {
                         _rotationAxisVector,
                         _clockwise*90
                     );
-                    // Rotate the logical layout.
-                    RotateLayout(_rotationAxis, -_clockwise, _rotateNeighbours);
+                    // Rotate the logical layout. The permutations for X and Y turn the other way
+                    // round their axis than the one for Z.
+                    RotateLayout(_rotationAxis, (_rotationAxis == RotationAxis.Z) ? -_clockwise : _clockwise, _rotateNeighbours);
                 }
             }
 
@@ -342,7 +343,7 @@ public class Cube : MonoBehaviour {
         _animationProgress = 0.0f;
         _rotateNeighbours = rotateNeighbours;
         // This stores the sign-flipped step count, which is used both for the final exact snap
-        // and, negated again, for the logical rotation.
+        // and for the logical rotation (negated again for Z).
         _clockwise = -steps;
         _updateRotation = true;
         _applyLayout = false;
@@ -534,7 +535,7 @@ public class Cube : MonoBehaviour {
     /// </summary>
     public void RotateLayout(RotationAxis axis, int steps = 1, bool rotateNeighbours = false)
     {
-        CubeLayout newLayout = new CubeLayout();
+        CubeLayout newLayout = new CubeLayout(_originalLayout);
         // Neighbours are left in place unless requested. The surrounding grid does not turn with
         // the cube, so normally only the cube's own walls change slots.
         Cube[] newNeighbours = (rotateNeighbours) ? new Cube[kWallCount] : null;
@@ -549,6 +550,7 @@ public class Cube : MonoBehaviour {
             index += 3;
             steps = -steps;
         }
+        WallPosition stairwayFrom = _stairwayFrom, stairwayTo = _stairwayTo;
         for (byte i = 0; i < kWallCount; ++i) {
             kRotationPermutations[index].SetIndex(i);
             int next = kRotationPermutations[index].GetNext(steps);
@@ -560,12 +562,12 @@ public class Cube : MonoBehaviour {
                 newNeighbours[next] = _neighbours[i];
             }
             newWalls[next] = _walls[i];
-            // The stairway endpoints are permuted along with the walls so GetStairwayDirection and
-            // GetStairDirection report the rotated sides.
-            if (i == (byte)_stairwayFrom) {
+            // The stairway endpoints are permuted along with the walls, each once, so
+            // GetStairwayDirection and GetStairDirection report the rotated sides.
+            if (i == (byte)stairwayFrom) {
                 _stairwayFrom = (WallPosition)((byte)next);
             }
-            if (i == (byte)_stairwayTo) {
+            if (i == (byte)stairwayTo) {
                 _stairwayTo = (WallPosition)((byte)next);
             }
         }

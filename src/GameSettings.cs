@@ -135,6 +135,7 @@ public class GameSettings {
 	/// Quick start leaves spawnStyle and the controller choice unchanged.
 	/// </summary>
 	public void SetQuickStart() {
+		currentRound = 0;
 		is3D = false;
 		mazeSize = 5;
 		scrambleMoves = 0;

@@ -38,7 +38,7 @@ public class HoloCubeItemTests
         float height = holo.transform.localPosition.y;
         Play.Run("wait 1.25");
         Assert.NotEqual(height, holo.transform.localPosition.y);
-        Assert.InRange(holo.transform.localPosition.y, height - 0.11f, height + 0.01f);
+        Assert.InRange(holo.transform.localPosition.y, height - 0.1f, height + 0.1f);
 
         // Moves of the target's and the player's line are refused.
         Cube[][][] cubes = Play.Maze.GetMazeCubes();

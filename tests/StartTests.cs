@@ -58,4 +58,14 @@ public class StartTests
         output = Play.Start("custom 2d 5 0 seed 1 keyboard", "until PlayerMovement 30", "goto 2 0 2", "wait 2.5");
         Assert.Contains("menu", output);
     }
+
+    [Fact]
+    public void TabShowsAndHidesTheDebugOverlay()
+    {
+        string output = Play.Start("custom 2d 5 0 seed 1 keyboard", "until PlayerMovement 30", "key Tab", "show");
+        Assert.Contains("FPS: ", output);
+        Assert.Contains("Game State: PlayerMovement", output);
+        Assert.Contains("Player Position: (", output);
+        Assert.DoesNotContain("FPS", Play.Run("key Tab", "show"));
+    }
 }
