@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public override int GetHashCode() { return id; }
 
-        public override string ToString() { return name; }
-
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj) { Host.destroyQueue.Add(obj); }
 

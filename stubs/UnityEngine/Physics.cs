@@ -100,8 +100,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
     }
 
     public static class Physics
@@ -111,13 +109,13 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             Vector3 d = direction.normalized;
             float best = maxDistance;
-            foreach (var box in Host.Colliders())
+            foreach (var box in Host.Active<BoxCollider>().FindAll(collider => collider.enabled))
             {
                 float t = box.Intersect(origin, d);
                 if (t >= 0f && t <= best)
                 {
                     best = t;
-                    hitInfo = new RaycastHit { collider = box, distance = t, point = origin + d * t };
+                    hitInfo = new RaycastHit { collider = box };
                 }
             }
             return hitInfo.collider != null;
@@ -128,7 +126,7 @@ namespace UnityEngine
         {
             List<BoxCollider> colliders = null;
             List<Vector3[]> boxes = null;
-            foreach (var body in Host.Bodies())
+            foreach (var body in Host.Active<Rigidbody>())
             {
                 var own = body.GetComponent<BoxCollider>();
                 if (own == null || !own.Live)
@@ -137,7 +135,7 @@ namespace UnityEngine
                 }
                 if (colliders == null)
                 {
-                    colliders = Host.Colliders();
+                    colliders = Host.Active<BoxCollider>().FindAll(collider => collider.enabled);
                     boxes = colliders.ConvertAll(box => box.Box());
                 }
                 Vector3[] mine = own.Box();
