@@ -127,6 +127,15 @@ public static class Program
     /// <summary>Turns the player to look from where HoloCubeItem casts its ray at a holo cube cell.</summary>
     static void Aim(int x, int y, int z)
     {
+        Vector3 direction = (HoloCell(x, y, z).transform.position - Player().position
+                             - new Vector3(0f, Player().GetComponent<HoloCubeItem>().selectHeight, 0f)).normalized;
+        Player().rotation = Quaternion.Euler(-(float)(Math.Asin(direction.y) * 180 / Math.PI),
+                                             (float)(Math.Atan2(direction.x, direction.z) * 180 / Math.PI), 0f);
+    }
+
+    /// <summary>The holo cube's cell (x, y, z), found where HoloCubeItem places it.</summary>
+    public static GameObject HoloCell(int x, int y, int z)
+    {
         HoloCubeItem tool = Player().GetComponent<HoloCubeItem>();
         float offset = (tool.cellScale / 2) - (GameSettings.Instance.mazeSize * tool.cellScale / 2);
         float step = tool.cellScale + tool.cellOffset;
@@ -135,12 +144,10 @@ public static class Program
         {
             if (cell.localPosition == local)
             {
-                Vector3 direction = (cell.position - Player().position - new Vector3(0f, tool.selectHeight, 0f)).normalized;
-                Player().rotation = Quaternion.Euler(-(float)(Math.Asin(direction.y) * 180 / Math.PI),
-                                                     (float)(Math.Atan2(direction.x, direction.z) * 180 / Math.PI), 0f);
-                return;
+                return cell.gameObject;
             }
         }
+        return null;
     }
 
     public static string Show()

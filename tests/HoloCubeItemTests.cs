@@ -8,15 +8,6 @@ public class HoloCubeItemTests
 
     static GameState State { get { return GameManager.Instance.CurrentGameState; } }
 
-    /// <summary>The holo cube's cell (x, y, z), found where HoloCubeItem places it.</summary>
-    static GameObject HoloCell(int x, int y, int z)
-    {
-        float offset = (Tool.cellScale / 2) - (GameSettings.Instance.mazeSize * Tool.cellScale / 2);
-        float step = Tool.cellScale + Tool.cellOffset;
-        var local = new Vector3(offset + x * step, GameSettings.Instance.is3D ? offset + y * step : 0f, offset + z * step);
-        return GameObject.Find("HoloCube").transform.Cast<Transform>().First(cell => cell.localPosition == local).gameObject;
-    }
-
     static Material MaterialOf(GameObject cell)
     {
         return cell.GetComponent<Renderer>().material;
@@ -32,7 +23,7 @@ public class HoloCubeItemTests
         Assert.NotNull(holo);
         GameObject marker = holo.transform.Cast<Transform>().Single(cell => MaterialOf(cell.gameObject) == Tool.matCellPlayer).gameObject;
         Assert.True(marker.GetComponent<Renderer>().enabled);
-        Assert.True(marker.transform.localPosition == HoloCell(3, 0, 1).transform.localPosition);
+        Assert.True(marker.transform.localPosition == Program.HoloCell(3, 0, 1).transform.localPosition);
 
         // The holo cube bobs.
         float height = holo.transform.localPosition.y;
@@ -43,7 +34,7 @@ public class HoloCubeItemTests
         // Moves of the target's and the player's line are refused.
         Cube[][][] cubes = Play.Maze.GetMazeCubes();
         Play.Run("aim 2 0 0");
-        Assert.Same(Tool.matCellSelected, MaterialOf(HoloCell(2, 0, 0)));
+        Assert.Same(Tool.matCellSelected, MaterialOf(Program.HoloCell(2, 0, 0)));
         Play.Run("button Confirm", "aim 3 0 0", "button Confirm");
         Assert.Equal(GameState.PlayerMovement, State);
 
@@ -51,7 +42,7 @@ public class HoloCubeItemTests
         Play.Run("axis ActionUpDown 1", "wait 0.6");
         Assert.InRange((holo.transform.rotation * Vector3.up).y, -0.01f, 0.01f);
         Play.Run("aim 1 0 1", "button Confirm");
-        Assert.Same(Tool.matCellSelected, MaterialOf(HoloCell(1, 0, 1)));
+        Assert.Same(Tool.matCellSelected, MaterialOf(Program.HoloCell(1, 0, 1)));
         Assert.Equal(GameState.PlayerMovement, State);
 
         // Throwing again hides and resets the tool.
@@ -69,7 +60,7 @@ public class HoloCubeItemTests
     public void ModesAndRingTurnsInThreeDimensions()
     {
         Play.Start("custom 3d 5 0 seed 4 keyboard", "until PlayerMovement 30", "button ThrowItem", "wait 1.1", "aim 2 4 0");
-        Assert.Same(Tool.matCellSelected, MaterialOf(HoloCell(2, 4, 0)));
+        Assert.Same(Tool.matCellSelected, MaterialOf(Program.HoloCell(2, 4, 0)));
         GameObject holo = GameObject.Find("HoloCube");
         int Selected()
         {
@@ -79,10 +70,10 @@ public class HoloCubeItemTests
         // Horizontal ring: the border of layer 4; vertical ring: the border of column x = 2; then cells again.
         Play.Run("button SwitchMode");
         Assert.Equal(16, Selected());
-        Assert.Same(Tool.matCellSelected, MaterialOf(HoloCell(0, 4, 3)));
+        Assert.Same(Tool.matCellSelected, MaterialOf(Program.HoloCell(0, 4, 3)));
         Play.Run("button SwitchMode");
         Assert.Equal(16, Selected());
-        Assert.Same(Tool.matCellSelected, MaterialOf(HoloCell(2, 2, 4)));
+        Assert.Same(Tool.matCellSelected, MaterialOf(Program.HoloCell(2, 2, 4)));
         Play.Run("button SwitchMode");
         Assert.Equal(1, Selected());
 

@@ -109,7 +109,7 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             Vector3 d = direction.normalized;
             float best = maxDistance;
-            foreach (var box in Host.Active<BoxCollider>().FindAll(collider => collider.enabled))
+            foreach (var box in Colliders())
             {
                 float t = box.Intersect(origin, d);
                 if (t >= 0f && t <= best)
@@ -119,6 +119,11 @@ namespace UnityEngine
                 }
             }
             return hitInfo.collider != null;
+        }
+
+        static List<BoxCollider> Colliders()
+        {
+            return Host.Active<BoxCollider>().FindAll(collider => collider.enabled);
         }
 
         /// <summary>Calls OnCollisionEnter on a body's object for each collider it starts to overlap.</summary>
@@ -135,7 +140,7 @@ namespace UnityEngine
                 }
                 if (colliders == null)
                 {
-                    colliders = Host.Active<BoxCollider>().FindAll(collider => collider.enabled);
+                    colliders = Colliders();
                     boxes = colliders.ConvertAll(box => box.Box());
                 }
                 Vector3[] mine = own.Box();
