@@ -127,20 +127,31 @@ public static class Program
     /// <summary>Turns the player to look from where HoloCubeItem casts its ray at a holo cube cell.</summary>
     static void Aim(int x, int y, int z)
     {
-        Vector3 direction = (HoloCell(x, y, z).transform.position - Player().position
+        GameObject cell = HoloCell(x, y, z);
+        if (cell == null)
+        {
+            Console.WriteLine("the holo cube shows no cell {0} {1} {2}", x, y, z);
+            return;
+        }
+        Vector3 direction = (cell.transform.position - Player().position
                              - new Vector3(0f, Player().GetComponent<HoloCubeItem>().selectHeight, 0f)).normalized;
         Player().rotation = Quaternion.Euler(-(float)(Math.Asin(direction.y) * 180 / Math.PI),
                                              (float)(Math.Atan2(direction.x, direction.z) * 180 / Math.PI), 0f);
     }
 
-    /// <summary>The holo cube's cell (x, y, z), found where HoloCubeItem places it.</summary>
+    /// <summary>The holo cube's cell (x, y, z), found where HoloCubeItem places it; null if it shows none.</summary>
     public static GameObject HoloCell(int x, int y, int z)
     {
+        GameObject holoCube = GameObject.Find("HoloCube");
+        if (holoCube == null)
+        {
+            return null;
+        }
         HoloCubeItem tool = Player().GetComponent<HoloCubeItem>();
         float offset = (tool.cellScale / 2) - (GameSettings.Instance.mazeSize * tool.cellScale / 2);
         float step = tool.cellScale + tool.cellOffset;
         var local = new Vector3(offset + x * step, GameSettings.Instance.is3D ? offset + y * step : 0f, offset + z * step);
-        foreach (Transform cell in GameObject.Find("HoloCube").transform)
+        foreach (Transform cell in holoCube.transform)
         {
             if (cell.localPosition == local)
             {

@@ -166,6 +166,8 @@ public class HoloCubeItem : MonoBehaviour
             // Ensure the player can make the change
             if (!CanPlayerChangeCube(selectedPlane, cellPosition))
             {
+                // A refused turn input is dropped, so aiming goes on.
+                areaSelected = false;
                 return;
             }
 
@@ -751,6 +753,7 @@ public class HoloCubeItem : MonoBehaviour
     void ResetHoloCubeItem()
     {
         ClearModifiedCells();
+        areaSelected = false;
         currentSpawnTime = spawnTime;
         selectedMode = SelectMode.CELL;
         rotationDirection = RotationDirection.CLOCKWISE;
@@ -764,6 +767,7 @@ public class HoloCubeItem : MonoBehaviour
         if (selectedCell != null)
         {
             selectedCell.GetComponent<Renderer>().material = matCell;
+            selectedCell = null;
         }
 
         // Back to the arrow's spawn rotation of 90° about y.

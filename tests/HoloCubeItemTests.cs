@@ -91,6 +91,13 @@ public class HoloCubeItemTests
 
         Play.Run("until PlayerMovement 10", "button ThrowItem", "wait 1.1", "aim 2 0 0", "button SwitchMode", "axis ActionLeftRight 1", "wait 0.1");
         Assert.Equal(GameState.PlayerMovement, State);
+
+        // The refused turn is dropped: aiming goes on. Neither a turn input whose tool is hidden at
+        // once nor a Confirm before the holo cube is out again acts on the old selection.
+        Play.Run("aim 2 4 0");
+        Assert.Same(Tool.matCellSelected, MaterialOf(Program.HoloCell(2, 4, 0)));
+        Assert.DoesNotContain("MazeChanging", Play.Run("axis ActionLeftRight 1", "button ThrowItem", "button ThrowItem", "button Confirm", "wait 1.5"));
+        Assert.NotNull(GameObject.Find("HoloCube"));
     }
 
     [Fact]
