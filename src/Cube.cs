@@ -735,10 +735,11 @@ public class Cube : MonoBehaviour {
                         _walls[i] = Instantiate(GetRandomWall()) as GameObject;
                     }
                     // Reused and new walls are both re-placed so that models permuted by
-                    // RotateLayout end up at their new side's position and rotation.
+                    // RotateLayout end up at their new side's position and rotation; the cube's
+                    // own turn is undone, since slot i names a side of the grid.
                     _walls[i].transform.parent = transform;
-                    _walls[i].transform.localPosition = kRelativePositions[i];
-                    _walls[i].transform.localRotation = kRotations[i];
+                    _walls[i].transform.localPosition = Quaternion.Inverse(transform.localRotation) * kRelativePositions[i];
+                    _walls[i].transform.localRotation = Quaternion.Inverse(transform.localRotation) * kRotations[i];
                     _walls[i].transform.localScale = kLocalScale;
                 }
             }

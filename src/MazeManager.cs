@@ -234,6 +234,9 @@ public class MazeManager : MonoBehaviour {
 
         Cube pushing = CreateCube(position);
         pushing.SetLayout(layout);
+        // Forced, as in Cube.Clone: the visible layout it ends with may equal the one Initialize
+        // starts with, and then applying it later would create no walls.
+        pushing.ApplyLayout(false, true);
         for (int i = 0; i < length; ++i) {
             x += Mathf.RoundToInt(normal.x);
             y += Mathf.RoundToInt(normal.y);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -44,6 +45,24 @@ public class CubeTests
         Assert.Contains("Left={Solid}, Right={Solid}\nTop={Stairs}, Bottom={Stairs}\nFront={Stairs}, Back={Stairs}", output);
     }
 
+    /// <summary>Each wall object stands on the world side its slot names, facing into its cube.</summary>
+    static void AssertWallsOnTheirSides(IEnumerable<Cube> cubes)
+    {
+        foreach (Cube cube in cubes)
+        {
+            for (int side = 0; side < 6; side++)
+            {
+                if (cube._walls[side] != null)
+                {
+                    Transform wall = cube._walls[side].transform;
+                    Vector3 direction = (wall.position - cube.transform.position).normalized;
+                    Assert.True(direction == kSides[side], cube.transform.position + ": " + (WallPosition)side + " wall stands at " + direction);
+                    Assert.True(wall.rotation * Vector3.right == -kSides[side], cube.transform.position + ": " + (WallPosition)side + " wall faces " + wall.rotation * Vector3.right);
+                }
+            }
+        }
+    }
+
     [Theory]
     [InlineData(Plane.YZ)]
     [InlineData(Plane.XZ)]
@@ -53,18 +72,19 @@ public class CubeTests
         GameManager.Instance.Rotate(3, plane, 1);
         Play.Run("until PlayerMovement 10");
         Cube[][][] cubes = Play.Maze.GetMazeCubes();
-        var turned = Enumerable.Range(0, 25).Select(i => plane == Plane.YZ ? cubes[i / 5][3][i % 5] : cubes[3][i / 5][i % 5]);
-        foreach (Cube cube in turned)
-        {
-            for (int side = 0; side < 6; side++)
-            {
-                if (cube._walls[side] != null)
-                {
-                    Vector3 direction = (cube._walls[side].transform.position - cube.transform.position).normalized;
-                    Assert.True(direction == kSides[side], (WallPosition)side + " wall stands at " + direction);
-                }
-            }
-        }
+        AssertWallsOnTheirSides(Enumerable.Range(0, 25).Select(i => plane == Plane.YZ ? cubes[i / 5][3][i % 5] : cubes[3][i / 5][i % 5]));
+    }
+
+    [Fact]
+    public void WallsMadeForATurnedCubeStandOnTheirSides()
+    {
+        // A shift through the turned layer x 3 makes and re-places walls in its turned cubes.
+        Play.Start("custom 3d 5 0 seed 6 keyboard", "until PlayerMovement 30");
+        GameManager.Instance.Rotate(3, Plane.YZ, 1);
+        Play.Run("until PlayerMovement 10");
+        GameManager.Instance.InsertCubeAt(1, 2, Plane.YZ, new CubeLayout());
+        Play.Run("until PlayerMovement 10");
+        AssertWallsOnTheirSides(Play.Maze.GetMazeCubes().SelectMany(layer => layer.SelectMany(row => row)));
     }
 
     [Fact]

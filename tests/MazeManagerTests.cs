@@ -153,6 +153,24 @@ public class MazeManagerTests
     }
 
     [Fact]
+    public void CubesPushedInByTheScrambleGetTheirOuterWalls()
+    {
+        // Round 5 of quick start: a 2D maze with three scramble shifts; with seed 2 one pushed-in
+        // cube ends closed on every side.
+        Play.Start("quick seed 2 keyboard", "until PlayerMovement 30");
+        GameSettings.Instance.currentRound = 3;
+        Assert.Contains("round 5", Play.Run("goto 2 0 2", "wait 2.2"));
+        Play.Run("until PlayerMovement 30");
+        foreach (Cube cube in Play.Maze.GetMazeCubes().SelectMany(layer => layer.SelectMany(row => row)))
+        {
+            for (int side = 0; side < 6; side++)
+            {
+                Assert.True(cube._neighbours[side] != null || cube._walls[side] != null, cube.transform.position + " has no " + (WallPosition)side + " wall");
+            }
+        }
+    }
+
+    [Fact]
     public void TurnsMoveTheCubesToTheCellsWhereTheyEnd()
     {
         Play.Start("custom 3d 5 0 seed 8 keyboard", "until PlayerMovement 30");
