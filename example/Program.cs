@@ -79,7 +79,7 @@ public static class Program
                 Host.Frame(kFrame);
                 break;
             case "goto":
-                Player().position = Cell(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]));
+                Player().position = GameManager.Instance.mazeManager.CellCentre(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]));
                 Host.Frame(kFrame);
                 break;
             case "aim":
@@ -116,12 +116,6 @@ public static class Program
     {
         GameManager manager = GameManager.Instance;
         return (manager.keyboardController.activeSelf ? manager.keyboardController : manager.oculusRiftController).transform;
-    }
-
-    static Vector3 Cell(int x, int y, int z)
-    {
-        MazeManager maze = GameManager.Instance.mazeManager;
-        return new Vector3(maze.GetXAt(x), maze.GetYAt(y), maze.GetZAt(z));
     }
 
     /// <summary>Turns the player to look from where HoloCubeItem casts its ray at a holo cube cell.</summary>

@@ -69,7 +69,7 @@ public class MazeManager : MonoBehaviour {
     /// The centre of the middle cell, as GameManager's cell formula expects
     /// </summary>
     public Vector3 Center {
-        get { return new Vector3(GetXAt(mazeSize / 2), GetYAt(_mazeHeight / 2), GetZAt(mazeSize / 2)); }
+        get { return CellCentre(mazeSize / 2, _mazeHeight / 2, mazeSize / 2); }
     }
 
     private void Start() {
@@ -227,9 +227,8 @@ public class MazeManager : MonoBehaviour {
     /// at the far end leaves the maze and is destroyed when it has moved out.
     /// </summary>
     public void InsertCube(CubeLayout layout, Vector3 position, Vector3 normal, float duration) {
-        int x = Mathf.RoundToInt((position.x - GetXAt(0)) / mazeScale);
-        int y = Mathf.RoundToInt((position.y - GetYAt(0)) / mazeScale);
-        int z = Mathf.RoundToInt((position.z - GetZAt(0)) / mazeScale);
+        Vector3 cell = CellIndex(position);
+        int x = (int)cell.x, y = (int)cell.y, z = (int)cell.z;
         int length = (normal.y != 0.0f) ? _mazeHeight : mazeSize;
 
         Cube pushing = CreateCube(position);
@@ -296,9 +295,7 @@ public class MazeManager : MonoBehaviour {
                     Vector3 end = middle + turn * (CellCentre(x, y, z) - middle);
                     _cubes[y][x][z].StartRotating(axis, middle, duration, false, steps);
                     turned.Add(_cubes[y][x][z]);
-                    cells.Add(new Vector3(Mathf.RoundToInt((end.x - GetXAt(0)) / mazeScale),
-                                          Mathf.RoundToInt((end.y - GetYAt(0)) / mazeScale),
-                                          Mathf.RoundToInt((end.z - GetZAt(0)) / mazeScale)));
+                    cells.Add(CellIndex(end));
                 }
             }
         }
@@ -349,8 +346,18 @@ public class MazeManager : MonoBehaviour {
         return x >= 0 && x < mazeSize && y >= 0 && y < _mazeHeight && z >= 0 && z < mazeSize;
     }
 
-    private Vector3 CellCentre(int x, int y, int z) {
+    /// <summary>
+    /// The centre of cell (x, y, z)
+    /// </summary>
+    public Vector3 CellCentre(int x, int y, int z) {
         return new Vector3(GetXAt(x), GetYAt(y), GetZAt(z));
+    }
+
+    // The cell index nearest to a position; one step beyond the grid for the entry of a shift.
+    private Vector3 CellIndex(Vector3 position) {
+        return new Vector3(Mathf.RoundToInt((position.x - GetXAt(0)) / mazeScale),
+                           Mathf.RoundToInt((position.y - GetYAt(0)) / mazeScale),
+                           Mathf.RoundToInt((position.z - GetZAt(0)) / mazeScale));
     }
 
     private static WallType GetWall(MazeGenerator.Wall walls, MazeGenerator.Wall side) {

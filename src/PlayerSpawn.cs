@@ -30,7 +30,7 @@ public class PlayerSpawn : MonoBehaviour {
         int[] corners = { 0, 0, last, 0, 0, last, last, last };
         for (int i = 0; i < corners.Length; i += 2) {
             if (!bottomLayer[corners[i]][corners[i + 1]].HasStairway) {
-                transform.position = new Vector3(mazeManager.GetXAt(corners[i]), mazeManager.GetYAt(0), mazeManager.GetZAt(corners[i + 1]));
+                transform.position = mazeManager.CellCentre(corners[i], 0, corners[i + 1]);
                 break;
             }
         }

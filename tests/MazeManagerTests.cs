@@ -6,11 +6,6 @@ using Xunit;
 
 public class MazeManagerTests
 {
-    static Vector3 Cell(int x, int y, int z)
-    {
-        return new Vector3(Play.Maze.GetXAt(x), Play.Maze.GetYAt(y), Play.Maze.GetZAt(z));
-    }
-
     static void AssertNear(Vector3 expected, Vector3 actual)
     {
         Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
@@ -32,7 +27,7 @@ public class MazeManagerTests
                 for (int z = 0; z < size; z++)
                 {
                     Cube cube = cubes[y][x][z];
-                    AssertNear(Cell(x, y, z), cube.transform.position);
+                    AssertNear(Play.Maze.CellCentre(x, y, z), cube.transform.position);
                     Assert.Equal(Play.Maze.mazeScale, cube.transform.localScale.x, 3);
                     Assert.True(cube.RendererEnabled);
                     Assert.Null(cube.GetComponent<FancySpawn>());
@@ -59,7 +54,7 @@ public class MazeManagerTests
         Play.Start("custom 2d 5 0 seed 3 keyboard");
         bool landedFirst = false;
         Play.Maze.MazeGenerationFinishedEvent += (sender, e) => landedFirst = Play.Maze.GetMazeCubes()[0].SelectMany(row => row)
-            .All(cube => cube.GetComponent<FancySpawn>() == null && (cube.transform.position - Cell(0, 0, 0)).y == 0f);
+            .All(cube => cube.GetComponent<FancySpawn>() == null && (cube.transform.position - Play.Maze.CellCentre(0, 0, 0)).y == 0f);
 
         Assert.Contains("PlayerMovement reached", Play.Run("until PlayerMovement 30"));
         Assert.True(landedFirst);
@@ -149,7 +144,7 @@ public class MazeManagerTests
         Assert.True(before[4] == null);
         AssertInPlace();
         Assert.Equal(new Vector3(1, 1, 1) + step, GameManager.Instance.PlayerInCubeIndex);
-        AssertNear(Cell(1 + dx, 1 + dy, 1 + dz), Program.Player().position);
+        AssertNear(Play.Maze.CellCentre(1 + dx, 1 + dy, 1 + dz), Program.Player().position);
     }
 
     [Fact]
