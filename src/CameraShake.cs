@@ -17,12 +17,13 @@ public class CameraShake : MonoBehaviour {
                 // The offset is taken from the stored origin each frame, so the jitter does not
                 // drift.
                 transform.localPosition = originPosition + Random.insideUnitSphere * shakeIntensity;
-                // Quaternion components are nudged directly, by at most 0.05 × 0.2 = 0.01.
+                // Quaternion components are nudged directly, by at most 0.05 × 0.2 = 0.01, from the
+                // rest rotation that stopping restores, so the tilt does not drift either.
                 transform.localRotation = new Quaternion(
-                    transform.localRotation.x + Random.Range(-shakeIntensity, shakeIntensity) * .2f,
-                    transform.localRotation.y,
-                    transform.localRotation.z,
-                    transform.localRotation.w + Random.Range(-shakeIntensity, shakeIntensity) * .2f);
+                    Quaternion.identity.x + Random.Range(-shakeIntensity, shakeIntensity) * .2f,
+                    Quaternion.identity.y,
+                    Quaternion.identity.z,
+                    Quaternion.identity.w + Random.Range(-shakeIntensity, shakeIntensity) * .2f);
             }
 	}
 

@@ -233,8 +233,8 @@ public class Cube : MonoBehaviour {
         _visibleLayout = new CubeLayout();
         _layoutChanged = false;
         _highlighted = false;
-        // A fresh cube starts with the ceiling hidden. Each call also instantiates a new point
-        // light under this cube.
+        // A fresh cube starts with the ceiling hidden. Each call also replaces the point light
+        // under this cube with a new one.
         _ceilingDisabled = true;
         _rendererEnabled = true;
         // Initialize the walls with null
@@ -258,6 +258,9 @@ public class Cube : MonoBehaviour {
             _neighbours[i] = null;
         }
 
+        if (_pointlight != null) {
+            Destroy(_pointlight);
+        }
         _pointlight = Instantiate(_generationLight) as GameObject;
         _pointlight.transform.parent = transform;
         _pointlight.transform.localPosition = Vector3.zero;
@@ -269,9 +272,9 @@ public class Cube : MonoBehaviour {
         clone._ceilingDisabled = _ceilingDisabled;
         clone._highlighted = _highlighted;
         clone._layoutChanged = _layoutChanged;
-        // This copies the array reference, so the clone and this cube share one neighbour array. A
-        // later SetNeighbour on either one affects both.
-        clone._neighbours = _neighbours;
+        // The clone gets its own copy of the neighbour array, so a later SetNeighbour on either one
+        // leaves the other's neighbours alone.
+        clone._neighbours = (Cube[])_neighbours.Clone();
         clone._originalLayout = new CubeLayout(_originalLayout);
         clone._visibleLayout = new CubeLayout(_visibleLayout);
         clone._rendererEnabled = _rendererEnabled;
@@ -412,8 +415,10 @@ public class Cube : MonoBehaviour {
 
         // Move pointlight.
         if (_pointlight != null) {
-            // The light is raised by 0.7*mazeScale and pulled 0.25*mazeScale toward the "from"
-            // side. For example, with mazeScale 2 and from Left, it moves up 1.4 and left 0.5.
+            // From the cube's centre, the light is raised by 0.7*mazeScale and pulled
+            // 0.25*mazeScale toward the "from" side. For example, with mazeScale 2 and from Left,
+            // it moves up 1.4 and left 0.5.
+            _pointlight.transform.localPosition = Vector3.zero;
             _pointlight.transform.position += GameSettings.Instance.mazeScale*0.7f*Vector3.up;
             bool left  = from == WallPosition.Left || from == WallPosition.Right;
             bool front = from == WallPosition.Front || from == WallPosition.Back;
@@ -664,11 +669,14 @@ public class Cube : MonoBehaviour {
     {
         _highlighted = true;
         for (byte i = 0; i < kWallCount; ++i) {
-            if (_walls[i] != null) {
+            if (_walls[i] != null && (_visibleLayout[i] & WallType.Stairs) == 0) {
+                bool active = _walls[i].activeSelf;
                 Destroy(_walls[i]);
-                // Every existing wall is swapped for model 0. GetRandomWall also returns model 0
-                // while highlighted, so walls created later match.
+                // Every existing wall but a stairway's hole is swapped for model 0, shown or
+                // hidden as before. GetRandomWall also returns model 0 while highlighted, so walls
+                // created later match.
                 _walls[i] = Instantiate(wallMeshes[0]) as GameObject;
+                _walls[i].SetActive(active);
                 _walls[i].transform.parent = transform;
                 _walls[i].transform.localPosition = kRelativePositions[i];
                 _walls[i].transform.localRotation = kRotations[i];
@@ -815,8 +823,9 @@ public class Cube : MonoBehaviour {
                 stairDirection[++directionSet] = WallPosition.Front;
             }
             if (directionSet == 1) {
-                SetStairway(stairDirection[0], stairDirection[1]);
+                // Placing ends first, so a refused pair of sides ends it too.
                 placeStairs = false;
+                SetStairway(stairDirection[0], stairDirection[1]);
             }
             ApplyLayout();
             return;

@@ -108,6 +108,11 @@ public class CubeLayout : System.IEquatable<CubeLayout>
         this[from] = WallType.Stairs;
     
         HasStairway = true;
+        SolidWallCount = 0;
+        for (byte i = 0; i < kWallCount; ++i)
+        {
+            if (_walls[i] == WallType.Solid) ++SolidWallCount;
+        }
     }
 
     /// <summary>
@@ -161,7 +166,13 @@ public class CubeLayout : System.IEquatable<CubeLayout>
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        // Equal layouts have None on the same sides, so the hash is made of those sides alone.
+        int hash = 0;
+        for (byte i = 0; i < kWallCount; ++i)
+        {
+            if (_walls[i] == WallType.None) hash |= 1 << i;
+        }
+        return hash;
     }
 
     public override bool Equals(object obj)

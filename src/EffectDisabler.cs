@@ -82,10 +82,10 @@ public class EffectDisabler : MonoBehaviour {
             int neighbourCount = 0;
 			int[] neighbouringStairs = CheckForNeighbouringStairs((int)currentPlayerPosition.x, (int)currentPlayerPosition.y, (int)currentPlayerPosition.z);
 
-            // Results fill from slot 0, so the first -1 ends the list.
+            // An unused slot holds -1.
             for (int i = 0; i < 2; i++) {
                 if (neighbouringStairs[i] == -1) {
-                    break;
+                    continue;
                 }
 
                 ++neighbourCount;
@@ -122,18 +122,17 @@ public class EffectDisabler : MonoBehaviour {
 
 	/// <summary>
 	/// Scans the player's layer and the one below within two cells horizontally, clamped to the
-	/// maze. A stairway on the own layer means the layer above is reachable; one below means the
-	/// layer below is. Unused slots stay -1.
+	/// maze. A stairway on the own layer means the layer above is reachable (slot 0; none above the
+	/// top layer); one below means the layer below is (slot 1). Unused slots stay -1.
 	/// </summary>
 	int[] CheckForNeighbouringStairs(int x, int y, int z) {
         int[] neighbouringStairs = { -1, -1 };
-        int arrayIdx = 0;
 
 		for (int i = Mathf.Max(0,y-1); i <= y; i++) {
 			for (int j = Mathf.Max(0, x-2); j <= Mathf.Min(mazeSize - 1, x +2); j++) {
 				for (int k = Mathf.Max(0,z-2); k <= Mathf.Min(mazeSize - 1, z+2); k++) {
-					if (mazeCubes[i][j][k].HasStairway) {
-                        neighbouringStairs[arrayIdx++] = (i == y) ? y + 1 : y - 1;
+					if (mazeCubes[i][j][k].HasStairway && (i < y || y + 1 < mazeSize)) {
+                        neighbouringStairs[(i == y) ? 0 : 1] = (i == y) ? y + 1 : y - 1;
 					}
 				}
 			}

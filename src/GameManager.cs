@@ -91,6 +91,7 @@ public class GameManager : MonoBehaviour {
 		if (instance != null) {
 			Debug.LogError("There is a second GameManager active. I just go kill myself.");
 			Destroy(gameObject);
+			return;
 		}
 		instance = this;
 

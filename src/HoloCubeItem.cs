@@ -754,6 +754,8 @@ public class HoloCubeItem : MonoBehaviour
     {
         ClearModifiedCells();
         areaSelected = false;
+        isWaitingForSpawn = false;
+        rotating = false;
         currentSpawnTime = spawnTime;
         selectedMode = SelectMode.CELL;
         rotationDirection = RotationDirection.CLOCKWISE;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 public class CubeLayoutTests
@@ -9,6 +10,7 @@ public class CubeLayoutTests
         layout.PlaceStairway(WallPosition.Left, WallPosition.Top);
 
         Assert.True(layout.HasStairway);
+        Assert.Equal(2, layout.SolidWallCount);
         Assert.Equal(WallType.Stairs, layout.LeftWall);
         Assert.Equal(WallType.Stairs, layout.RightWall);
         Assert.Equal(WallType.Stairs, layout.TopWall);
@@ -56,5 +58,6 @@ public class CubeLayoutTests
         Assert.False(solid.Equals(new CubeLayout()));
         Assert.False(solid.Equals((CubeLayout)null));
         Assert.True(new CubeLayout(solid).Equals(solid));
+        Assert.Contains(new CubeLayout(solid), new HashSet<CubeLayout> { solid });
     }
 }

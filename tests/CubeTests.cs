@@ -99,6 +99,16 @@ public class CubeTests
         Assert.Equal(WallPosition.Top, cube.GetStairDirection(stairs + Vector3.right));
         Assert.Equal(WallPosition.Bottom, cube.GetStairDirection(stairs + Vector3.left));
         Assert.Equal(WallPosition.Front, cube.GetStairDirection(stairs + Vector3.back));
+
+        // Highlighting keeps the stairway's holes, and a wall hidden by its neighbour stays hidden.
+        Cube open = NewCube();
+        open.ApplyLayout(false, true);
+        open.SetNeighbour(WallPosition.Right, cube);
+        open.ApplyLayout(true);
+        cube.Highlight();
+        open.Highlight();
+        Assert.StartsWith("Hole", cube._walls[(int)WallPosition.Left].name);
+        Assert.False(open._walls[(int)WallPosition.Right].activeSelf);
     }
 
     [Fact]
@@ -119,5 +129,7 @@ public class CubeTests
 
         original[WallPosition.Left] = WallType.None;
         Assert.Equal(WallType.Solid, copy.GetOriginalLayout().LeftWall);
+        copy.SetNeighbour(WallPosition.Left, original);
+        Assert.Null(original._neighbours[(int)WallPosition.Left]);
     }
 }

@@ -36,6 +36,9 @@ public class EffectsTests
         GameManager.Instance.InsertCubeAt(0, 0, Plane.XY, new CubeLayout());
         Play.Run("wait 1");
         Assert.True(camera.localPosition != origin);
+        // The tilt jitters by at most 0.01 around the rest rotation.
+        Assert.InRange(camera.localRotation.x, -0.01f, 0.01f);
+        Assert.InRange(camera.localRotation.w, 0.99f, 1.01f);
         Play.Run("until PlayerMovement 10");
         Assert.True(camera.localPosition == origin);
         Assert.Equal(Quaternion.identity.w, camera.localRotation.w, 5);
@@ -98,6 +101,13 @@ public class EffectsTests
         Play.Run("goto " + farX + " 0 " + farZ);
         Assert.All(Tagged(1, "Torch"), torch => Assert.False(Lit(torch)));
         Assert.All(Tagged(1, "Torchholder"), holder => Assert.False(holder.GetComponent<Renderer>().enabled));
+
+        // The turn brings three stairways into reach of the top layer, one of them on it.
+        GameManager.Instance.Rotate(1, Plane.XY, 1);
+        Play.Run("until PlayerMovement 10");
+        Assert.DoesNotContain("Exception", Play.Run("goto 2 4 2", "wait 0.1"));
+        Assert.All(Tagged(3, "Torch"), torch => Assert.True(Lit(torch)));
+        Assert.All(Tagged(1, "Torch"), torch => Assert.False(Lit(torch)));
     }
 
     [Fact]

@@ -14,6 +14,11 @@ public class StartTests
         output = Play.Start("custom 2d 7 2 seed 5 keyboard", "until PlayerMovement 60");
         Assert.Contains("level 1: 2D size 7, scramble moves 2, rotations 2, spawn style 2, round 1", output);
         Assert.Contains("PlayerMovement reached", output);
+        // A second GameManager removes itself and leaves the first in charge.
+        GameManager first = GameManager.Instance;
+        Object.Instantiate(first.gameObject);
+        Play.Run("wait 0.1");
+        Assert.Same(first, GameManager.Instance);
         Assert.True(GameManager.Instance.keyboardController.activeSelf);
         Assert.False(GameManager.Instance.oculusRiftController.activeSelf);
         Assert.Equal(7, Play.Maze.GetMazeCubes()[0].Length);
