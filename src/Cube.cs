@@ -570,10 +570,10 @@ public class Cube : MonoBehaviour {
             // The stairway endpoints are permuted along with the walls, each once, so
             // GetStairwayDirection and GetStairDirection report the rotated sides.
             if (i == (byte)stairwayFrom) {
-                _stairwayFrom = (WallPosition)((byte)next);
+                _stairwayFrom = (WallPosition)next;
             }
             if (i == (byte)stairwayTo) {
-                _stairwayTo = (WallPosition)((byte)next);
+                _stairwayTo = (WallPosition)next;
             }
         }
         _originalLayout = newLayout;

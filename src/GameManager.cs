@@ -255,12 +255,12 @@ public class GameManager : MonoBehaviour {
 			CubeLayout emptyLayout = new CubeLayout();
 			// The upper bound of the integer Random.Range is exclusive, so all six planes 0 to 5
 			// can be drawn.
-			Plane plane = (Plane)(System.Byte)Random.Range(0, 6);
+			Plane plane = (Plane)Random.Range(0, 6);
 
 			// XZ not allowed
 			// also NegXZ not allowed
 			while (plane == Plane.XZ || plane == Plane.NegXZ) {
-				plane = (Plane)(System.Byte)Random.Range(0, 6);
+				plane = (Plane)Random.Range(0, 6);
 			}
 
 			if (plane == Plane.XY || plane == Plane.NegXY) {
@@ -399,7 +399,7 @@ public class GameManager : MonoBehaviour {
 			while (rotations-- > 0) {
 				// Any of the six planes may be drawn, so horizontal layers are rotated as well,
 				// always by a single 90 degree step.
-				Plane plane = (Plane)((System.Byte)Random.Range(0, 6));
+				Plane plane = (Plane)Random.Range(0, 6);
 				int index = Random.Range(0, mazeManager.mazeSize);
 
 				Rotate(index, plane, 1, true);
