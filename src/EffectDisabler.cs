@@ -79,7 +79,6 @@ public class EffectDisabler : MonoBehaviour {
 		// Runs only when the player enters a new cell.
 		if (currentPlayerPosition != lastPlayerPosition) {
 
-            int neighbourCount = 0;
 			int[] neighbouringStairs = CheckForNeighbouringStairs((int)currentPlayerPosition.x, (int)currentPlayerPosition.y, (int)currentPlayerPosition.z);
 
             // An unused slot holds -1.
@@ -87,8 +86,6 @@ public class EffectDisabler : MonoBehaviour {
                 if (neighbouringStairs[i] == -1) {
                     continue;
                 }
-
-                ++neighbourCount;
 
                 if (!enabledLayer[neighbouringStairs[i]]) {
                     for (int x = 0; x < mazeSize; x++)

@@ -62,7 +62,6 @@ public class HoloCubeItem : MonoBehaviour
     private float rotationTimer = 0f;
     private bool rotating = false;
     private bool areaSelected = false;
-    private bool shouldRotate = false;
     private Quaternion newRotation;
     private Quaternion currentRotation;
 
@@ -123,7 +122,7 @@ public class HoloCubeItem : MonoBehaviour
                 // Starts one unit ahead of the player plus the throw height, so the spawner does
                 // not begin inside the player.
                 holoCubeSpawner.transform.position = new Vector3(transform.position.x + forward.x, transform.position.y + forward.y + spawnerThrowHeight, transform.position.z + forward.z);
-                holoCubeSpawner.GetComponent<Rigidbody>().velocity = new Vector3(finalVelocity.x, finalVelocity.y, finalVelocity.z);
+                holoCubeSpawner.GetComponent<Rigidbody>().velocity = finalVelocity;
                 isWaitingForSpawn = true;
             }
             else
@@ -211,7 +210,7 @@ public class HoloCubeItem : MonoBehaviour
                 holoCellPlayer.GetComponent<Renderer>().enabled = true;
                 holoPositionArrow.GetComponent<Renderer>().enabled = true;
                 holoCube.SetActive(true);
-                holoCubeSpawner.GetComponent<Rigidbody>().centerOfMass = new Vector3(spawnerCenterOfMass.x, spawnerCenterOfMass.y, spawnerCenterOfMass.z);
+                holoCubeSpawner.GetComponent<Rigidbody>().centerOfMass = spawnerCenterOfMass;
                 isWaitingForSpawn = false;
             }
         }
