@@ -130,12 +130,12 @@ public class Cube : MonoBehaviour {
     public bool RendererEnabled {
         get { return _rendererEnabled; }
         set {
-            // "changed" holds the previous value. Walls are rebuilt only when the setter actually
-            // flips the flag, and assigning the same value is a no-op.
-            bool changed = _rendererEnabled;
+            // Walls are rebuilt only when the setter actually flips the flag, and assigning the
+            // same value is a no-op.
+            bool wasEnabled = _rendererEnabled;
             _rendererEnabled = value;
             // Only apply wall update when value has changed.
-            if (changed != _rendererEnabled) {
+            if (wasEnabled != _rendererEnabled) {
                 CreateVisibleWalls();
             }
         }

@@ -124,9 +124,9 @@ public class CubeLayout : System.IEquatable<CubeLayout>
     {
         mask = WallType.All;
         
-        byte cell1 = (byte)pos;
-        byte cell2 = GetOppositeSide(cell1);
-        WallType combined = _walls[cell1] | _walls[cell2];
+        byte side = (byte)pos;
+        byte oppositeSide = GetOppositeSide(side);
+        WallType combined = _walls[side] | _walls[oppositeSide];
         
         if ((combined & WallType.StairPart) != 0)
         {
@@ -134,7 +134,7 @@ public class CubeLayout : System.IEquatable<CubeLayout>
             return false;
         }
         
-        if ((_walls[cell1] & WallType.Solid) != 0)
+        if ((_walls[side] & WallType.Solid) != 0)
         {
             mask = WallType.Solid;
             return false;
@@ -142,7 +142,7 @@ public class CubeLayout : System.IEquatable<CubeLayout>
         
         for (byte i = 0; i < kWallCount; ++i)
         {
-            if (i == cell1 || i == cell2)
+            if (i == side || i == oppositeSide)
                 continue;
             
             if ((_walls[i] & WallType.Stairs) != 0)
