@@ -111,7 +111,7 @@ public class InteriorSpawner : MonoBehaviour
                                 int randIndex = UnityEngine.Random.Range(0, books.Length);
 
                                 Vector3 pos = maze[h][r][c].transform.position;
-                                float offset = GameSettings.Instance.mazeScale * kMossChance;
+                                float offset = GameSettings.Instance.mazeScale * 0.35f;
                                 pos.y -= offset;
 
                                 pos.x += UnityEngine.Random.Range(-offset, offset);
@@ -149,7 +149,7 @@ public class InteriorSpawner : MonoBehaviour
                                 // never into the eight corner cells.
                                 if (!cornerCondition && maze[h][r][c].SolidWallCount == 5)
                                 {
-                                    maze[h][r][c].AttachObjectToWall(WallPosition.Bottom, treasures[0], new Vector2(.5f, .5f), Quaternion.Euler(0, 0, -90), new Vector3(kTorchChance, kTorchChance, kTorchChance));
+                                    maze[h][r][c].AttachObjectToWall(WallPosition.Bottom, treasures[0], new Vector2(.5f, .5f), Quaternion.Euler(0, 0, -90), new Vector3(0.4f, 0.4f, 0.4f));
                                 }
                             }
                             else
@@ -166,8 +166,8 @@ public class InteriorSpawner : MonoBehaviour
                             cMistChance = kMistChance;
                             // Mist lands somewhere between 0.2 and 0.8 of the floor in both
                             // directions, which keeps it off the edges.
-                            Vector3 randomPos = new Vector3(UnityEngine.Random.Range(kMistChance, 0.8f), UnityEngine.Random.Range(kMistChance, 0.8f));
-                            maze[h][r][c].AttachObjectToWall(WallPosition.Bottom, mist, randomPos, Quaternion.Euler(0, 90, 0), new Vector3(kMistChance, kMistChance, kMistChance));
+                            Vector3 randomPos = new Vector3(UnityEngine.Random.Range(0.2f, 0.8f), UnityEngine.Random.Range(0.2f, 0.8f));
+                            maze[h][r][c].AttachObjectToWall(WallPosition.Bottom, mist, randomPos, Quaternion.Euler(0, 90, 0), new Vector3(0.2f, 0.2f, 0.2f));
                         }
                         else
                         {
@@ -222,7 +222,7 @@ public class InteriorSpawner : MonoBehaviour
                         int rand = UnityEngine.Random.Range(0, validWallSpawns.Count);
                         if (spawnTorch)
                         {
-                            GameObject ob = maze[h][r][c].AttachObjectToWall(validWallSpawns[rand], torch, new Vector2(.5f, .5f), Quaternion.Euler(0, 180, 30), new Vector3(kTorchChance, kTorchChance, kTorchChance));
+                            GameObject ob = maze[h][r][c].AttachObjectToWall(validWallSpawns[rand], torch, new Vector2(.5f, .5f), Quaternion.Euler(0, 180, 30), new Vector3(0.4f, 0.4f, 0.4f));
                             // In 3D, only torches on the bottom and top levels keep their light
                             // on.
                             if (GameSettings.Instance.is3D && !(h == 0 || h == levelSize - 1))
@@ -231,7 +231,7 @@ public class InteriorSpawner : MonoBehaviour
                             }
                             // This uses the same wall index as the torch, so the holder sits on
                             // the same wall.
-                            maze[h][r][c].AttachObjectToWall(validWallSpawns[rand], torchholder, new Vector2(.5f, .5f), Quaternion.Euler(0, 90, 0), new Vector3(kTorchChance, kTorchChance, kTorchChance));
+                            maze[h][r][c].AttachObjectToWall(validWallSpawns[rand], torchholder, new Vector2(.5f, .5f), Quaternion.Euler(0, 90, 0), new Vector3(0.4f, 0.4f, 0.4f));
 
                         }
                         else if (spawnMoss)
