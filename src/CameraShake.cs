@@ -44,12 +44,10 @@ public class CameraShake : MonoBehaviour {
             shake = !shake;
 
             if (shake) {
-                shake = true;
                 // The origin is captured when shaking starts so that stopping can restore it.
                 originPosition = transform.localPosition;
             }
             else {
-                shake = false;
                 transform.localPosition = originPosition;
                 transform.localRotation = Quaternion.identity;
             }
